@@ -297,7 +297,7 @@ namespace ALDARIO.Common.WpfIpInput
                                              .Replace(".02", ".2")
                                              .Replace(".03", ".3")
                                              .Replace(".04", ".4")
-                                             .Replace(".05", ".5").Replace(".05", ".5")
+                                             .Replace(".05", ".5")
                                              .Replace(".06", ".6")
                                              .Replace(".07", ".7")
                                              .Replace(".08", ".8")
