@@ -44,7 +44,7 @@ namespace ALDARIO.Common.WpfIpInput
         }
         #endregion
 
-        #region Public propertie
+        #region Public properties
         public IPAddress IpAddress
         {
             get { return (IPAddress)GetValue(IpAddressProperty); }
